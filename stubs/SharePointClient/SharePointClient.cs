@@ -22,8 +22,8 @@ namespace Microsoft.SharePoint.Client
 
     public class SharePointOnlineCredentials : ICredentials
     {
-        internal readonly string m_strUserName;
-        internal readonly SecureString m_password;
+        private readonly string m_strUserName;
+        private readonly SecureString m_password;
 
         public SharePointOnlineCredentials(string username, SecureString password)
         {
@@ -49,7 +49,12 @@ namespace Microsoft.SharePoint.Client
 
     public abstract class ClientObject
     {
-        internal abstract string Query { get; }
+        internal ClientObject(string strQuery)
+        {
+            Query = strQuery;
+        }
+
+        internal string Query { get; }
         internal abstract void Fill(string[] lines);
     }
 
@@ -60,18 +65,13 @@ namespace Microsoft.SharePoint.Client
 
     public class Web : ClientObject
     {
-        private readonly string m_strQuery;
-
-        internal Web(string strQuery)
+        internal Web(string strQuery) : base(strQuery)
         {
-            m_strQuery = strQuery;
         }
 
         public Guid Id { get; private set; }
         public string Url { get; private set; }
         public string ServerRelativeUrl { get; private set; }
-
-        internal override string Query => m_strQuery;
 
         internal override void Fill(string[] lines)
         {
@@ -123,8 +123,8 @@ namespace Microsoft.SharePoint.Client
                 request.Timeout = RequestTimeout;
                 if (Credentials is SharePointOnlineCredentials onlineCredentials)
                 {
-                    string strPassword = new NetworkCredential("", onlineCredentials.m_password).Password;
-                    request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(onlineCredentials.m_strUserName + ":" + strPassword));
+                    NetworkCredential credential = onlineCredentials.GetCredential(request.RequestUri, "Basic");
+                    request.Headers[HttpRequestHeader.Authorization] = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(credential.UserName + ":" + credential.Password));
                 }
                 else
                 {
@@ -156,14 +156,10 @@ namespace Microsoft.Online.SharePoint.TenantAdministration
     public class SPOSitePropertiesEnumerable : ClientObject, IEnumerable<SiteProperties>
     {
         private readonly List<SiteProperties> m_sites = new List<SiteProperties>();
-        private readonly string m_strQuery;
 
-        internal SPOSitePropertiesEnumerable(string strQuery)
+        internal SPOSitePropertiesEnumerable(string strQuery) : base(strQuery)
         {
-            m_strQuery = strQuery;
         }
-
-        internal override string Query => m_strQuery;
 
         internal override void Fill(string[] lines)
         {
