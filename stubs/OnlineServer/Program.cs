@@ -3,8 +3,11 @@
 // tenant file (a line an entry: "account NAME PASSWORD [PERSONAL_SPACE]" or "site URL"):
 //   <web>/_api/web, <web>/_api/site/rootweb   Id, Url and ServerRelativeUrl of the web (each URL
 //                                            is taken as its site collection's root)
-//   <web>/_api/sites                         the tenant's site collection URLs
-//   <web>/_api/search?querytext=&select=     a row an account: the selected properties, tab-separated
+//   <web>/_api/sites?startIndex=             a batch of the tenant's site collection URLs, after
+//                                            the next batch's start index ("-" after the last)
+//   <web>/_api/search?querytext=&select=&startrow=
+//                                            the total row count, then a page of rows, a row an
+//                                            account: the selected properties, tab-separated
 //   <web>/_api/profile?account=&property=    one profile property (AccountName or PersonalSpace)
 //   /powershell-liveid/                      Exchange Online's remote endpoint: the signed-in user
 // Every request must carry a tenant account's name and password (Basic); else 401.
@@ -23,6 +26,8 @@ namespace OnlineServer
         // account name -> { password, PersonalSpace (may be missing) }
         static readonly Dictionary<string, string[]> m_accounts = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
         static readonly List<string> m_sites = new List<string>();
+        // Items in a batch of sites or a page of search rows; the real service pages too, with more.
+        const int PageSize = 2;
 
         static void Main(string[] args)
         {
@@ -85,14 +90,16 @@ namespace OnlineServer
                         strAnswer = new Guid(hash) + "\n" + request.Url.GetLeftPart(UriPartial.Authority) + strWebPath + "\n" + (strWebPath == "" ? "/" : strWebPath);
                         break;
                     case "sites":
-                        strAnswer = string.Join("\n", m_sites);
+                        int nStart = int.Parse(request.QueryString["startIndex"]);
+                        strAnswer = (nStart + PageSize < m_sites.Count ? (nStart + PageSize).ToString() : "-") + "\n" + string.Join("\n", m_sites.Skip(nStart).Take(PageSize));
                         break;
                     case "search":
                         string strText = request.QueryString["querytext"];
                         string[] select = request.QueryString["select"].Split(',');
-                        strAnswer = string.Join("\n", m_accounts.Keys
+                        List<string> rows = m_accounts.Keys
                             .Where(strName => strText == "*" || strName.IndexOf(strText, StringComparison.OrdinalIgnoreCase) >= 0)
-                            .Select(strName => string.Join("\t", select.Select(strProperty => Property(strName, strProperty)))));
+                            .Select(strName => string.Join("\t", select.Select(strProperty => Property(strName, strProperty)))).ToList();
+                        strAnswer = rows.Count + "\n" + string.Join("\n", rows.Skip(int.Parse(request.QueryString["startrow"])).Take(PageSize));
                         break;
                     case "profile":
                         strAnswer = Property(request.QueryString["account"], request.QueryString["property"]);

@@ -161,10 +161,14 @@ namespace Microsoft.Online.SharePoint.TenantAdministration
         {
         }
 
+        public string NextStartIndexFromSharePoint { get; private set; }
+
         internal override void Fill(string[] lines)
         {
+            // The first line is the next batch's start index, "-" after the last batch.
+            NextStartIndexFromSharePoint = lines[0] == "-" ? null : lines[0];
             m_sites.Clear();
-            m_sites.AddRange(lines.Select(strUrl => new SiteProperties { Url = strUrl }));
+            m_sites.AddRange(lines.Skip(1).Select(strUrl => new SiteProperties { Url = strUrl }));
         }
 
         public IEnumerator<SiteProperties> GetEnumerator()
@@ -196,6 +200,7 @@ namespace Microsoft.SharePoint.Client.Search.Query
     public class ResultTable
     {
         public int RowCount { get; internal set; }
+        public int TotalRows { get; internal set; }
         public IEnumerable<IDictionary<string, object>> ResultRows { get; internal set; }
     }
 
@@ -213,6 +218,7 @@ namespace Microsoft.SharePoint.Client.Search.Query
         public Guid SourceId { get; set; }
         public List<string> SelectProperties { get; } = new List<string>();
         public bool BypassResultTypes { get; set; }
+        public int StartRow { get; set; }
     }
 
     public class SearchExecutor
@@ -228,13 +234,14 @@ namespace Microsoft.SharePoint.Client.Search.Query
         {
             ClientResult<ResultTableCollection> result = new ClientResult<ResultTableCollection>();
             string[] selectProperties = query.SelectProperties.ToArray();
-            m_context.AddQuery("search?querytext=" + Uri.EscapeDataString(query.QueryText) + "&sourceid=" + query.SourceId + "&select=" + Uri.EscapeDataString(string.Join(",", selectProperties)), lines =>
+            m_context.AddQuery("search?querytext=" + Uri.EscapeDataString(query.QueryText) + "&sourceid=" + query.SourceId + "&select=" + Uri.EscapeDataString(string.Join(",", selectProperties)) + "&startrow=" + query.StartRow, lines =>
             {
-                // Each answer line is a row: the selected properties' values, tab-separated, in order.
-                List<IDictionary<string, object>> rows = lines.Select(strLine => (IDictionary<string, object>)selectProperties
+                // The first line is the total row count; each further line is a row of the page:
+                // the selected properties' values, tab-separated, in order.
+                List<IDictionary<string, object>> rows = lines.Skip(1).Select(strLine => (IDictionary<string, object>)selectProperties
                     .Zip(strLine.Split('\t'), (strName, strValue) => new KeyValuePair<string, object>(strName, strValue))
                     .ToDictionary(pair => pair.Key, pair => pair.Value)).ToList();
-                result.Value = new ResultTableCollection { new ResultTable { RowCount = rows.Count, ResultRows = rows } };
+                result.Value = new ResultTableCollection { new ResultTable { RowCount = rows.Count, TotalRows = int.Parse(lines[0]), ResultRows = rows } };
             });
             return result;
         }
