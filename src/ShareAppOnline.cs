@@ -128,17 +128,22 @@ namespace CleanUp
                         Tenant csom_Tenant = new Tenant(ctx);
 
                         #region sharepoint
-                        // Start index "0" with includeDetail true fetches one batch of site
-                        // properties; only that batch's URLs are written.
-                        SPOSitePropertiesEnumerable csom_SiteProperties = csom_Tenant.GetSitePropertiesFromSharePoint("0", true);
-                        ctx.Load(csom_SiteProperties);
-                        ctx.ExecuteQuery();
-
-                        foreach (SiteProperties csom_SPOSite in csom_SiteProperties)
+                        // Each call with includeDetail true fetches one batch of site properties,
+                        // from start index "0" on, until no next start index comes back.
+                        string strStartIndex = "0";
+                        do
                         {
-                            stream_Obj.WriteLine(csom_SPOSite.Url);
+                            SPOSitePropertiesEnumerable csom_SiteProperties = csom_Tenant.GetSitePropertiesFromSharePoint(strStartIndex, true);
+                            ctx.Load(csom_SiteProperties);
+                            ctx.ExecuteQuery();
 
-                        }
+                            foreach (SiteProperties csom_SPOSite in csom_SiteProperties)
+                            {
+                                stream_Obj.WriteLine(csom_SPOSite.Url);
+
+                            }
+                            strStartIndex = csom_SiteProperties.NextStartIndexFromSharePoint;
+                        } while (!string.IsNullOrEmpty(strStartIndex));
                         #endregion
                     }
                 }
@@ -294,23 +299,28 @@ namespace CleanUp
             query.SelectProperties.Add("AccountName");
             // Required if sourceid used above   
             query.BypassResultTypes = true;
-            ClientResult<ResultTableCollection> resultTable = new SearchExecutor(clientContext).ExecuteQuery(query);
-            // SearchExecutor.ExecuteQuery only queues the search; resultTable.Value is filled only
-            // after this context ExecuteQuery runs.
-            clientContext.ExecuteQuery();
+            ClientResult<ResultTableCollection> resultTable;
             List<string> userAccountNames = new List<string>();
-            // The search returns only its first page of rows, so the account list is limited to
-            // what that single result table holds; an empty result gives an empty list and no
-            // OneDrive lines are written.
-            if (resultTable.Value.Count > 0 && resultTable.Value[0].RowCount > 0)
+            // The search returns a page of rows at a time, so pages are read from the next start
+            // row on until all TotalRows are read or a page is empty; an empty result gives an
+            // empty list and no OneDrive lines are written.
+            do
             {
-                foreach (IDictionary<string, object> row in resultTable.Value[0].ResultRows)
+                query.StartRow = userAccountNames.Count;
+                resultTable = new SearchExecutor(clientContext).ExecuteQuery(query);
+                // SearchExecutor.ExecuteQuery only queues the search; resultTable.Value is filled only
+                // after this context ExecuteQuery runs.
+                clientContext.ExecuteQuery();
+                if (resultTable.Value.Count > 0 && resultTable.Value[0].RowCount > 0)
                 {
-                    // Throws if a row lacks AccountName or holds null, and the exception ends the
-                    // whole listing in the caller's catch.
-                    userAccountNames.Add(row["AccountName"].ToString());
+                    foreach (IDictionary<string, object> row in resultTable.Value[0].ResultRows)
+                    {
+                        // Throws if a row lacks AccountName or holds null, and the exception ends the
+                        // whole listing in the caller's catch.
+                        userAccountNames.Add(row["AccountName"].ToString());
+                    }
                 }
-            }
+            } while (resultTable.Value.Count > 0 && resultTable.Value[0].RowCount > 0 && userAccountNames.Count < resultTable.Value[0].TotalRows);
             return userAccountNames;
         }
 

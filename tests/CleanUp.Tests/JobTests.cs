@@ -110,8 +110,10 @@ namespace CleanUp.Tests
                 "account admin@t.test Adm1n",
                 "account ann@t.test Ann1 /personal/ann_t_test/",
                 "account ben@t.test Ben1",
+                "account cid@t.test Cid1 /personal/cid_t_test/",
                 "site https://t.test/sites/one",
                 "site https://t.test/sites/two",
+                "site https://t.test/sites/three",
             });
             m_process = Machine.Start("OnlineServer.exe", nPort + " \"" + strTenant + "\"");
             m_process.StandardOutput.ReadLine();
@@ -145,17 +147,17 @@ namespace CleanUp.Tests
         }
 
         [Fact]
-        public void SiteCollectionsAreListed()
+        public void SiteCollectionsAreListedInEveryBatch()
         {
             m_machine.Run("ENUM_SP_SITE_COLL", m_server.Url + "/admin", "admin@t.test", "Adm1n", m_machine.PathOf("sites"), "1");
-            Assert.Equal(new[] { "https://t.test/sites/one", "https://t.test/sites/two" }, File.ReadAllLines(m_machine.PathOf("sites")));
+            Assert.Equal(new[] { "https://t.test/sites/one", "https://t.test/sites/two", "https://t.test/sites/three" }, File.ReadAllLines(m_machine.PathOf("sites")));
         }
 
         [Fact]
-        public void OneDriveUrlsAreListedForAccountsWithOne()
+        public void OneDriveUrlsAreListedForAccountsWithOneOnEverySearchPage()
         {
             m_machine.Run("ENUM_OD_SITE_COLL", m_server.Url + "/admin", "admin@t.test", "Adm1n", m_machine.PathOf("od"), "1");
-            Assert.Equal(new[] { m_server.Url + "/my/personal/ann_t_test/" }, File.ReadAllLines(m_machine.PathOf("od")));
+            Assert.Equal(new[] { m_server.Url + "/my/personal/ann_t_test/", m_server.Url + "/my/personal/cid_t_test/" }, File.ReadAllLines(m_machine.PathOf("od")));
             Assert.Equal("1", File.ReadAllText(m_machine.PathOf("od.val")));
         }
 
