@@ -1,7 +1,8 @@
 // Stand-in for the SharePoint client library (CSOM), which no registry here serves: only the
 // members that CleanUp calls. ClientContext queues what Load and the query methods ask for, and
 // ExecuteQuery sends each as an HTTP GET to <context URL>/_api/<what>, which the stand-in server
-// in stubs/OnlineServer answers in plain text, a line an item.
+// in stubs/OnlineServer answers in plain text, a line an item (paged answers lead with a line of
+// their own: the next start index or the total row count).
 using System;
 using System.Collections.Generic;
 using System.Linq;
