@@ -66,12 +66,12 @@ namespace CleanUp
                     }
                     else if (args[0].ToUpper() == "ENUM_SPO_CREDS")
                     {
-                        string strSAUserName = args[1];
-                        string strSAPassword = args[2];
-                        string strDomainName = args[3];
+                        string strAdminUrl = args[1];
+                        string strSAUserName = args[2];
+                        string strSAPassword = args[3];
                         string strResPath = args[4];
                         ShareAppOnline spaRecog = new ShareAppOnline();
-                        spaRecog.ValidateSPOCredsMA(strSAUserName, strSAPassword, strDomainName, strResPath);
+                        spaRecog.ValidateSPOCredsMA(strAdminUrl, strSAUserName, strSAPassword, strResPath);
                         if (LogManager.m_strTotalLog.Length > 0)
                         {
                             LogManager.WriteLogToFile(strResPath + ".log");
@@ -79,13 +79,13 @@ namespace CleanUp
                     }
                     else if (args[0].ToUpper() == "ENUM_SP_SITE_COLL")
                     {
-                        string strSAUserName = args[1];
-                        string strSAPassword = args[2];
-                        string strDomainName = args[3];
+                        string strAdminUrl = args[1];
+                        string strSAUserName = args[2];
+                        string strSAPassword = args[3];
                         string strResPath = args[4];
                         int nEnumSite = Convert.ToInt32(args[5]);
                         ShareAppOnline spaRecog = new ShareAppOnline();
-                        spaRecog.EnumSiteColl(strSAUserName, strSAPassword, strDomainName, strResPath, nEnumSite);
+                        spaRecog.EnumSiteColl(strAdminUrl, strSAUserName, strSAPassword, strResPath, nEnumSite);
                         if (LogManager.m_strTotalLog.Length > 0)
                         {
                             LogManager.WriteLogToFile(strResPath + ".log");
@@ -94,16 +94,16 @@ namespace CleanUp
                     else if (args[0].ToUpper() == "ENUM_OD_SITE_COLL")
                     {
                         Boolean bStatus = true;
-                        string strSAUserName = args[1];
-                        string strSAPassword = args[2];
-                        string strDomainName = args[3];
+                        string strAdminUrl = args[1];
+                        string strSAUserName = args[2];
+                        string strSAPassword = args[3];
                         string strResPath = args[4];
                         int nEnumSite = Convert.ToInt32(args[5]);
 
                         String strErrorMsg = String.Empty;
 
                         ShareAppOnline spaRecog = new ShareAppOnline();
-                        bStatus = spaRecog.ValidateCredentials(true, strSAUserName, strSAPassword, strDomainName, "", ref strErrorMsg);
+                        bStatus = spaRecog.ValidateCredentials(true, strAdminUrl, strSAUserName, strSAPassword, "", ref strErrorMsg);
                         Boolean bIsValOrEnum = false;
                         if (strResPath.Contains("//LPODValidate"))
                         {
@@ -116,7 +116,7 @@ namespace CleanUp
 
                         if (bStatus && !bIsValOrEnum)
                         {
-                            if (!(bStatus = spaRecog.GetAllOneDriveUsersAccounts(strSAUserName, strSAPassword, strDomainName, ref strErrorMsg, strResPath)))
+                            if (!(bStatus = spaRecog.GetAllOneDriveUsersAccounts(strAdminUrl, strSAUserName, strSAPassword, ref strErrorMsg, strResPath)))
                             {
                                 strErrorMsg = "Failed to enumerate user accounts" + "\r\n" + "Error: " + strErrorMsg;
                             }
