@@ -78,7 +78,7 @@ namespace CleanUp
                         {
                             stream_Obj.WriteLine("Credentials success");
                         }
-                        else if (!bResult)
+                        else
                         {
                             stream_Obj.WriteLine("Credentials failed");
                         }
@@ -109,8 +109,7 @@ namespace CleanUp
                 // Adds TLS 1.2 to the process-wide protocol set without removing the protocols
                 // already enabled.
                 ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
-                StreamWriter stream_Obj;
-                using (stream_Obj = new StreamWriter(strFilePath, false))
+                using (StreamWriter stream_Obj = new StreamWriter(strFilePath, false))
                 {
                     using (ClientContext ctx = new ClientContext(str_adminUrl))
                     {
@@ -147,8 +146,6 @@ namespace CleanUp
                         #endregion
                     }
                 }
-                stream_Obj.Dispose();
-                stream_Obj.Close();
             }
             catch (Exception ex)
             {
@@ -269,10 +266,10 @@ namespace CleanUp
                         string mySiteHostUrl = str_adminUrl.Replace("admin", "my");
                         mySiteHostUrl = mySiteHostUrl.Trim();
                         mySiteHostUrl = mySiteHostUrl.TrimEnd('/');
-                        IEnumerable<string> onDriveUrls = GetUserOD4BSites(mySiteHostUrl, ctx, lstAllAccountNames);
-                        foreach (string onDriveUrl in onDriveUrls)
+                        IEnumerable<string> oneDriveUrls = GetUserOD4BSites(mySiteHostUrl, ctx, lstAllAccountNames);
+                        foreach (string oneDriveUrl in oneDriveUrls)
                         {
-                            stream_Obj.WriteLine(onDriveUrl);
+                            stream_Obj.WriteLine(oneDriveUrl);
                         }
                     }
                 }
